@@ -17,6 +17,11 @@ namespace PLCLinker.Tests
             return (TerminalStru)Assert.Single(pl.ReadFromPLC(PLCDataType.terminal, index));
         }
 
+        internal static ParkingSpaceStru Space(AbstractPLCLinker pl, int index)
+        {
+            return (ParkingSpaceStru)Assert.Single(pl.ReadFromPLC(PLCDataType.parkingSpace, index));
+        }
+
         [Fact]
         public void TerminalCycleWritesTheSeededValuesAndKeepsLicenseCodeB()
         {
@@ -33,6 +38,20 @@ namespace PLCLinker.Tests
             Assert.Equal(seed.Next(100, 999), record.licenseCodeC);
             Assert.Equal(seed.Next(100, 999), record.receiptNum);
             Assert.Equal(4321, record.licenseCodeB);
+        }
+
+        [Fact]
+        public void ParkingSpaceCycleWritesTheSeededStatusToTheSeededSpace()
+        {
+            var pl = MainLinker();
+            pl.WriteToPLC(new ParkingSpaceStru { parkingSpace = 1, spaceStatus = 9 }, PLCDataType.central);
+            pl.WriteToPLC(new ParkingSpaceStru { parkingSpace = 2, spaceStatus = 9 }, PLCDataType.central);
+
+            Program.parkingSpaceDBTest(pl, new Random(3));
+
+            var seed = new Random(3);
+            int space = seed.Next(1, 3);
+            Assert.Equal(seed.Next(0, 3), Space(pl, space).spaceStatus);
         }
     }
 }
