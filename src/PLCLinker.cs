@@ -31,7 +31,9 @@ namespace PLCLinker
                 {
                     //测试TerminalStru
                     TerminalStru msg3 = new TerminalStru();
-                    msg3 = (TerminalStru)ReadStruFromPLC(msg3, 27, 0);
+                    var read = ReadStruFromPLC(msg3, 27, 0);
+                    if (read == null) { System.Threading.Thread.Sleep(2000); continue; }
+                    msg3 = (TerminalStru)read;
                     Console.WriteLine(msg3.ToString());
                     System.Threading.Thread.Sleep(200);
                     msg3.terminalStatus= (Int16)rnd.Next(1, 6);
@@ -77,7 +79,7 @@ namespace PLCLinker
                 try
                 {
                     byte[] buffer = plc.ReadBytes(S7.Net.DataType.DataBlock, db, start, read);
-                    // A null chunk discards everything read so far and returns an empty list.
+                    // A null chunk or a failed read discards everything read so far and returns an empty list.
                     if (buffer == null) return new List<byte>();
                     result.AddRange(buffer);
                     cnt -= read;
@@ -85,7 +87,7 @@ namespace PLCLinker
                 }
                 catch
                 {
-
+                    return new List<byte>();
                 }
 
             }
@@ -116,8 +118,9 @@ namespace PLCLinker
             }
             catch (Exception ex)
             {
-                // An exception is only logged, and the method still returns NoError.
+                // An exception is logged and reported as a write error.
                 Console.WriteLine(ex.Message);
+                return S7.Net.ErrorCode.WriteData;
             }
             return S7.Net.ErrorCode.NoError;
 
@@ -291,32 +294,37 @@ namespace PLCLinker
                 // paymentStatus is written at 36 + 22 = 58.
                 int offset = 36 * (msg.terminalID - 1);
                 // Each side writes only the fields it maintains. A field set to -1 is left
-                // unchanged in the PLC.
+                // unchanged in the PLC. Any field write the PLC rejects makes the result false.
+                bool written = true;
                 if (whoami == PLCDataType.central)
                 {//======= 中央监控系统维护的数据 =========
                     if (msg.paymentStatus != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 22 + offset, BitConverter.GetBytes(BytesRevert(msg.paymentStatus)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 22 + offset, BitConverter.GetBytes(BytesRevert(msg.paymentStatus))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.licVerification != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 24 + offset, BitConverter.GetBytes(BytesRevert(msg.licVerification)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 24 + offset, BitConverter.GetBytes(BytesRevert(msg.licVerification))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.parkingFee != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 26 + offset, BitConverter.GetBytes(BytesRevert(msg.parkingFee)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 26 + offset, BitConverter.GetBytes(BytesRevert(msg.parkingFee))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.userType != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 28 + offset, BitConverter.GetBytes(BytesRevert(msg.userType)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 28 + offset, BitConverter.GetBytes(BytesRevert(msg.userType))).Equals(S7.Net.ErrorCode.NoError);
                 }
                 else if (whoami == PLCDataType.terminal)
                 {//======= 终端维护的数据 =========
                     if (msg.btnStatus != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 4 + offset, BitConverter.GetBytes(BytesRevert(msg.btnStatus)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 4 + offset, BitConverter.GetBytes(BytesRevert(msg.btnStatus))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.terminalStatus != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 2 + offset, BitConverter.GetBytes(BytesRevert(msg.terminalStatus)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 2 + offset, BitConverter.GetBytes(BytesRevert(msg.terminalStatus))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.licenseCodeA != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 6 + offset, BitConverter.GetBytes(BytesRevert(msg.licenseCodeA)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 6 + offset, BitConverter.GetBytes(BytesRevert(msg.licenseCodeA))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.licenseCodeB != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 10 + offset, BitConverter.GetBytes(BytesRevert(msg.licenseCodeB)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 10 + offset, BitConverter.GetBytes(BytesRevert(msg.licenseCodeB))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.licenseCodeC != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 14 + offset, BitConverter.GetBytes(BytesRevert(msg.licenseCodeC)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 14 + offset, BitConverter.GetBytes(BytesRevert(msg.licenseCodeC))).Equals(S7.Net.ErrorCode.NoError);
                     if (msg.receiptNum != -1)
-                        plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 18 + offset, BitConverter.GetBytes(BytesRevert(msg.receiptNum)));
+                        written &= plc.WriteBytes(S7.Net.DataType.DataBlock, terminalDB, 18 + offset, BitConverter.GetBytes(BytesRevert(msg.receiptNum))).Equals(S7.Net.ErrorCode.NoError);
+                }
+                if (!written)
+                {
+                    return false;
                 }
             }
             else if (abstractPLCMsg.GetType().Equals(typeof(MainBlockStru)) && whoami == PLCDataType.central)
@@ -335,8 +343,11 @@ namespace PLCLinker
             else if (abstractPLCMsg.GetType().Equals(typeof(ParkingSpaceStru)) && whoami == PLCDataType.central)
             {
                 var msg = (ParkingSpaceStru)abstractPLCMsg;
+                if (msg.parkingSpace < 1 || msg.parkingSpace > parkingSpaceCount)
+                {
+                    return false;
+                }
                 // Space n's status is at 24 * (n - 1) + 18, e.g. space 2 gives byte 42.
-                // parkingSpace is not range-checked here.
                 int offset = 24 * (msg.parkingSpace - 1) + parkingSpaceOffset;
                 byte[] temp = BitConverter.GetBytes(BytesRevert(msg.spaceStatus));
                 var ret = plc.WriteBytes(S7.Net.DataType.DataBlock, parkingSpaceDB, offset, temp);

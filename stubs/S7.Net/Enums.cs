@@ -15,6 +15,8 @@ namespace S7.Net
     {
         NoError,
         // Answered by a write on a closed connection.
-        ConnectionError
+        ConnectionError,
+        // Returned by the linker when a write throws.
+        WriteData
     }
 }

@@ -124,6 +124,8 @@ namespace PLCLinker.Tests
             Assert.False(pl.WriteToPLC(Filled(7), PLCDataType.central));
             Assert.False(pl.WriteToPLC(new MainBlockStru { licenseReceived = 9 }, PLCDataType.terminal));
             Assert.False(pl.WriteToPLC(new ParkingSpaceStru { parkingSpace = 1, spaceStatus = 9 }, PLCDataType.terminal));
+            Assert.False(pl.WriteToPLC(new ParkingSpaceStru { parkingSpace = 0, spaceStatus = 9 }, PLCDataType.central));
+            Assert.False(pl.WriteToPLC(new ParkingSpaceStru { parkingSpace = 201, spaceStatus = 9 }, PLCDataType.central));
             Assert.False(pl.WriteToPLC(new ParkStru { endPointNo = 1 }, PLCDataType.central));
 
             Assert.Equal(before, new[] { PLCDataType.terminal, PLCDataType.parkingSpace, PLCDataType.central }.Select(t => pl.ReadFromPLC(t, 0)).ToList());
