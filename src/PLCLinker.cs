@@ -207,7 +207,7 @@ namespace PLCLinker
                         var MsgfromCS1 = ReadStruFromPLC(mainMSG, centralDB);//terminal:为主动端DB块，固定，centerDB为中央端DB块
                         if (MsgfromCS1 != null)
                         {
-                            ret.Add((MainBlockStru)MsgfromCS1);
+                            ret.Add(MsgfromCS1);
                         }
 
                         break;
@@ -224,7 +224,7 @@ namespace PLCLinker
                             var MsgfromCS = ReadStruFromPLC(terminalMSG, terminalDB, S7.Net.Types.Struct.GetStructSize(terminalMSG.GetType()) * (index - 1));
                             if (MsgfromCS != null)
                             {
-                                ret.Add((TerminalStru)MsgfromCS);
+                                ret.Add(MsgfromCS);
                             }
                         }
                         else
@@ -234,7 +234,7 @@ namespace PLCLinker
                                 var MsgfromCS = ReadStruFromPLC(terminalMSG, terminalDB, S7.Net.Types.Struct.GetStructSize(terminalMSG.GetType()) * i);
                                 if (MsgfromCS != null)
                                 {
-                                    ret.Add((TerminalStru)MsgfromCS);
+                                    ret.Add(MsgfromCS);
                                 }
                             }
 
@@ -248,7 +248,7 @@ namespace PLCLinker
                             var MsgfromCS = ReadStruFromPLC(parkingSpaceMSG, parkingSpaceDB, S7.Net.Types.Struct.GetStructSize(parkingSpaceMSG.GetType()) * (index - 1));
                             if (MsgfromCS != null)
                             {
-                                ret.Add((ParkingSpaceStru)MsgfromCS);
+                                ret.Add(MsgfromCS);
                             }
                         }
                         else
@@ -258,7 +258,7 @@ namespace PLCLinker
                                 var MsgfromCS = ReadStruFromPLC(parkingSpaceMSG, parkingSpaceDB, S7.Net.Types.Struct.GetStructSize(parkingSpaceMSG.GetType()) * i);
                                 if (MsgfromCS != null)
                                 {
-                                    ret.Add((ParkingSpaceStru)MsgfromCS);
+                                    ret.Add(MsgfromCS);
                                 }
                             }
                         }

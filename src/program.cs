@@ -77,11 +77,11 @@ namespace PLCLinker
                 model.terminalID = 1;
                 model.terminalStatus = (Int16)rnd.Next(100, 999);
                 model.btnStatus = (Int16)rnd.Next(100, 999);
-                model.licenseCodeA = (Int16)rnd.Next(100, 999);
+                model.licenseCodeA = rnd.Next(100, 999);
                 // -1 keeps licenseCodeB unchanged in the PLC.
-                model.licenseCodeB = (Int16)(-1);
-                model.licenseCodeC = (Int16)rnd.Next(100, 999);
-                model.receiptNum = (Int16)rnd.Next(100, 999);
+                model.licenseCodeB = -1;
+                model.licenseCodeC = rnd.Next(100, 999);
+                model.receiptNum = rnd.Next(100, 999);
                 pl.WriteToPLC(model, PLCDataType.terminal);
 
 
