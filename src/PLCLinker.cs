@@ -331,10 +331,9 @@ namespace PLCLinker
             {//写主块地址需要添加偏移量
                 var msg = (MainBlockStru)abstractPLCMsg;
 
-                byte[] temp = BitConverter.GetBytes(BytesRevert(msg.licenseReceived));
                 // Only licenseReceived is written from the central block; all other fields are
                 // ignored.
-                var ret = plc.WriteBytes(S7.Net.DataType.DataBlock, centralDB, mainBlockOffset, temp);
+                var ret = plc.WriteBytes(S7.Net.DataType.DataBlock, centralDB, mainBlockOffset, BitConverter.GetBytes(BytesRevert(msg.licenseReceived)));
                 if (!ret.Equals(S7.Net.ErrorCode.NoError))
                 {
                     return false;
@@ -349,8 +348,7 @@ namespace PLCLinker
                 }
                 // Space n's status is at 24 * (n - 1) + 18, e.g. space 2 gives byte 42.
                 int offset = 24 * (msg.parkingSpace - 1) + parkingSpaceOffset;
-                byte[] temp = BitConverter.GetBytes(BytesRevert(msg.spaceStatus));
-                var ret = plc.WriteBytes(S7.Net.DataType.DataBlock, parkingSpaceDB, offset, temp);
+                var ret = plc.WriteBytes(S7.Net.DataType.DataBlock, parkingSpaceDB, offset, BitConverter.GetBytes(BytesRevert(msg.spaceStatus)));
                 if (!ret.Equals(S7.Net.ErrorCode.NoError))
                 {
                     return false;
