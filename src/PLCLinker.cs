@@ -30,17 +30,17 @@ namespace PLCLinker
                 while (true)
                 {
                     //测试TerminalStru
-                    TerminalStru msg3 = new TerminalStru();
-                    var read = ReadStruFromPLC(msg3, 27, 0);
+                    TerminalStru msg = new TerminalStru();
+                    var read = ReadStruFromPLC(msg, 27, 0);
                     if (read == null) { System.Threading.Thread.Sleep(2000); continue; }
-                    msg3 = (TerminalStru)read;
-                    Console.WriteLine(msg3.ToString());
+                    msg = (TerminalStru)read;
+                    Console.WriteLine(msg.ToString());
                     System.Threading.Thread.Sleep(200);
-                    msg3.terminalStatus= (Int16)rnd.Next(1, 6);
-                    msg3.licenseCodeA = rnd.Next(3000, 9999);
-                    msg3.receiptNum = rnd.Next(3000, 9999);
-                    msg3.licVerification = (Int16)rnd.Next(1,555);
-                    WriteStruToPLC(msg3, 27, 0);
+                    msg.terminalStatus= (Int16)rnd.Next(1, 6);
+                    msg.licenseCodeA = rnd.Next(3000, 9999);
+                    msg.receiptNum = rnd.Next(3000, 9999);
+                    msg.licVerification = (Int16)rnd.Next(1,555);
+                    WriteStruToPLC(msg, 27, 0);
                     System.Threading.Thread.Sleep(2000);
                 }
             });
